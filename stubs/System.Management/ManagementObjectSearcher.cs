@@ -12,6 +12,9 @@ namespace System.Management
 	{
 		string path;
 
+		/// <summary>
+		/// Throws where there is no WMI_ROOT.
+		/// </summary>
 		/// <param name="scope">WMI Namespace to look in, such as root\cimv2.</param>
 		/// <param name="queryString">Query whose word after 'from' names the class.</param>
 		public ManagementObjectSearcher(string scope, string queryString)
@@ -21,7 +24,7 @@ namespace System.Management
 		}
 
 		/// <summary>
-		/// Reads the class's instance; throws where there is no WMI_ROOT or no such file.
+		/// Reads the class's instance; throws where there is no such file.
 		/// </summary>
 		public IEnumerable<ManagementBaseObject> Get()
 		{
