@@ -127,6 +127,7 @@ namespace BladePCRomFont
 					@"Software\Microsoft\Windows\CurrentVersion\Run",
 					"RomFontPointers"
 				);
+				return;
 			}
 			else if (isXP) // XP
 			{

@@ -89,12 +89,12 @@ namespace BladePCRomFont.Tests
 		}
 
 		[Fact]
-		public void VistaReplacesRunValueAndKeepsWowValue()
+		public void VistaRemovesRunValueAndKeepsWowValue()
 		{
 			Set(Run, "old");
 			Set(Wow, "old");
 			Start("6.0.6000", "085Ch");
-			Assert.Equal(Exe, Get(Run));
+			Assert.Null(Get(Run));
 			Assert.Equal("old", Get(Wow));
 		}
 	}
