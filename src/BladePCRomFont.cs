@@ -118,7 +118,7 @@ namespace BladePCRomFont
 
 			string osVersion = GetWMIValue("root\\cimv2", "win32_OperatingSystem", "Version");
 			bool isXP = osVersion == "5.1.2600";
-			bool isVista = osVersion == "6.0.6000";
+			bool isVista = osVersion.StartsWith("6.0.");
 
 			if (isVista) // Vista
 			{

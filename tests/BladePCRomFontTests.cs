@@ -89,13 +89,16 @@ namespace BladePCRomFont.Tests
 		}
 
 		[Fact]
-		public void VistaRemovesRunValueAndKeepsWowValue()
+		public void VistaWithAnyServicePackRemovesRunValueAndKeepsWowValue()
 		{
-			Set(Run, "old");
-			Set(Wow, "old");
-			Start("6.0.6000", "085Ch");
-			Assert.Null(Get(Run));
-			Assert.Equal("old", Get(Wow));
+			foreach (string version in new[] { "6.0.6000", "6.0.6002" })
+			{
+				Set(Run, "old");
+				Set(Wow, "old");
+				Start(version, "085Ch");
+				Assert.Null(Get(Run));
+				Assert.Equal("old", Get(Wow));
+			}
 		}
 	}
 }
