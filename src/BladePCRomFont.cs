@@ -95,16 +95,16 @@ namespace BladePCRomFont
 		/// <returns>True if the two ID's are the same; false otherwise.</returns>
 		static bool SysBrdIDCompare(string s1, string s2)
 		{
-			char[] pr = { 'H' };
-			char[] Tg = { '0', 'X' };
+			char[] trailingChars = { 'H' };
+			char[] leadingChars = { '0', 'X' };
 
 			s1 = s1.ToUpper(CultureInfo.CurrentCulture);
-			s1 = s1.TrimStart(Tg);
-			s1 = s1.TrimEnd(pr);
+			s1 = s1.TrimStart(leadingChars);
+			s1 = s1.TrimEnd(trailingChars);
 
 			s2 = s2.ToUpper(CultureInfo.CurrentCulture);
-			s2 = s2.TrimStart(Tg);
-			s2 = s2.TrimEnd(pr);
+			s2 = s2.TrimStart(leadingChars);
+			s2 = s2.TrimEnd(trailingChars);
 
 			return (s1.CompareTo(s2) == 0);
 		}
