@@ -53,7 +53,7 @@ namespace BladePCRomFont
 
 				if (subKey != null)
 				{
-					subKey.SetValue(ValueName, (object)Value);
+					subKey.SetValue(ValueName, Value);
 					subKey.Close();
 				}
 			}
